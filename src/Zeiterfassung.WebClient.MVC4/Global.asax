@@ -1,0 +1,1 @@
+<%@ Application Inherits="EPOnline.Zeiterfassung.WebClient.MvcApplication" Language="C#" %>
