@@ -187,8 +187,9 @@ namespace Evrolor.Zeiterfassung.Logic
             UserStatus status = Anwesend(loginInfo);
             if (status.InType != null && status.InType.IsPause)
                 throw new TimeTrackingStateException("Die Pause läuft bereits.");
-            BeendeLaufendes(loginInfo, status, DateTimeUtil.GetCurrentTime());
-            Stemple(loginInfo, DateTimeUtil.GetCurrentTime(), TYP_PAUSE, true, PROJEKT_NONE, 0);
+            DateTimeOffset jetzt = DateTimeUtil.GetCurrentTime();
+            BeendeLaufendes(loginInfo, status, jetzt);
+            Stemple(loginInfo, jetzt, TYP_PAUSE, true, PROJEKT_NONE, 0);
         }
 
         public void EndPause(LoginInfo loginInfo)
@@ -205,8 +206,9 @@ namespace Evrolor.Zeiterfassung.Logic
             UserStatus status = Anwesend(loginInfo);
             if (status.InType != null && status.InType.IsPause)
                 throw new TimeTrackingStateException("Während der Pause kann keine Tätigkeit beginnen.");
-            BeendeLaufendes(loginInfo, status, DateTimeUtil.GetCurrentTime());
-            Stemple(loginInfo, DateTimeUtil.GetCurrentTime(), type.ID, true, project == null ? PROJEKT_NONE : project.ID, kundeID);
+            DateTimeOffset jetzt = DateTimeUtil.GetCurrentTime();
+            BeendeLaufendes(loginInfo, status, jetzt);
+            Stemple(loginInfo, jetzt, type.ID, true, project == null ? PROJEKT_NONE : project.ID, kundeID);
         }
 
         public void EndProjectTimeStamp(LoginInfo loginInfo)
