@@ -9,10 +9,13 @@ namespace EvroLor.Utils
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, out IntPtr phToken);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// Meldet "DOMAIN\name" bzw. "name@domain" an der Windows-Domäne an (LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT)
         /// </summary>
-        /// <returns>die Windows-Identität, null wenn die Anmeldung abgelehnt wurde</returns>
+        /// <returns>die Windows-Identität (vom Aufrufer freizugeben), null wenn die Anmeldung abgelehnt wurde</returns>
         public static WindowsIdentity PerformAdLogin(string name, string password)
         {
             string domain = null;
@@ -31,7 +34,15 @@ namespace EvroLor.Utils
             IntPtr token;
             if (!LogonUser(name, domain, password, 2, 0, out token))
                 return null;
-            return new WindowsIdentity(token);
+            try
+            {
+                // WindowsIdentity dupliziert das Token
+                return new WindowsIdentity(token);
+            }
+            finally
+            {
+                CloseHandle(token);
+            }
         }
     }
 }

@@ -17,6 +17,8 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
         // Benutzerlogin neu über WM-Win_Logon_Credentials
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool LogonUser(String lpszUsername, String lpszDomain, String lpszPassword, int dwLogonType, int dwLogonProvider, out IntPtr phToken);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
         private string nutzer { get; set; }
         private string passwd { get; set; }
 
@@ -95,11 +97,13 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     else
                     {
                         WindowsIdentity wi = new WindowsIdentity(tokenUser);
+                        checkLoginInput.CloseHandle(tokenUser); // WindowsIdentity hält ein eigenes Duplikat
 
                         // Benutzerinformationen einloggen
                         if (wi != null)
                         {
-                            LoginInformation = SBF.LoginWithNTSID(wi.User.Value.ToString(), false);
+                            using (wi)
+                                LoginInformation = SBF.LoginWithNTSID(wi.User.Value.ToString(), false);
 
                         }
 
