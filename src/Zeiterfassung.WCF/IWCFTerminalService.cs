@@ -37,7 +37,7 @@ namespace Zeiterfassung.WCF
         LoginInfo GetSessionInfo();
 
         [OperationContract, WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-        LoginInfo LoginAdmin();
+        LoginInfo LoginAdmin(string password);
 
         [OperationContract, WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         UserStatus LoginWeb(ManualLoginCredentials namepassword);

@@ -38,6 +38,8 @@ namespace Zeiterfassung.Tests
             JToken fehler = terminal.Rufe("LoginManual", new { namepassword = new { Name = "eberger", Password = "falsch" } });
             Assert.Equal(HttpStatusCode.Unauthorized, terminal.Status);
             Assert.Equal(2, (int)fehler["Code"]);
+            Assert.Equal(2, (int)terminal.Rufe("LoginAdmin")["Code"]);
+            Assert.Null(terminal.Rufe("GetSessionInfo"));
             Assert.Equal(1, (int)terminal.Rufe("LoginManualTest", new { name = "niemand", password = "x" })["Code"]);
             Assert.Equal(4, (int)terminal.Rufe("LoginISOCard", new { isoCardId = 1234 })["Code"]);
             Assert.Equal(HttpStatusCode.Unauthorized, terminal.Status);
@@ -49,7 +51,10 @@ namespace Zeiterfassung.Tests
             Assert.Equal(1, (int)terminal.Rufe("GetSessionInfo")["LoggedUser"]["ID"]);
             terminal.Rufe("LoginISOCard", new { isoCardId = 4711 });
             Assert.Equal("Max Muster", (string)terminal.Rufe("GetSessionInfo")["LoggedUser"]["FullName"]);
-            Assert.Equal(0, (int)terminal.Rufe("LoginAdmin")["LoggedUser"]["ID"]);
+            // Windows-Anmeldung gibt es hier nicht: LoginWeb mit falschem Kennwort lehnt ab, statt Max' Status zu liefern
+            Assert.Equal(2, (int)terminal.Rufe("LoginWeb", new { namepassword = new { Name = "eberger", Password = "falsch" } })["Code"]);
+            Assert.Equal(HttpStatusCode.Unauthorized, terminal.Status);
+            Assert.Equal(0, (int)terminal.Rufe("LoginAdmin", new { password = "um4admin" })["LoggedUser"]["ID"]);
         }
 
         [Fact]
@@ -87,7 +92,10 @@ namespace Zeiterfassung.Tests
         [Fact]
         public void Offline_DatenUndBuchungenMitNettoZeitKorrektur()
         {
+            Assert.Null(terminal.Rufe("GetDataForOff"));
             AnmeldenAlsErika();
+            Assert.Null(terminal.Rufe("GetDataForOff"));
+            terminal.Rufe("LoginAdmin", new { password = "um4admin" });
             Assert.Equal(1, (int)terminal.Rufe("GetDataForOff").Single(d => (string)d["LoginName"] == "mmuster")["BuchungTyp"]);
 
             DateTimeOffset gestern = new DateTimeOffset(DateTime.Today.AddDays(-1), DateTimeOffset.Now.Offset);
@@ -102,6 +110,9 @@ namespace Zeiterfassung.Tests
             Assert.Equal(1, (int)max["BuchungTyp"]);
             Assert.Equal(gestern.AddHours(19), (DateTimeOffset)max["TimeStamp"]);
             Assert.Equal(4711, (long)max["isoCardId"]);
+
+            var unbekannt = new[] { new { UserId = 99, TimeStamp = gestern, Comment = "offline", buchungTyp = 0 } };
+            Assert.False((bool)terminal.Rufe("RunOffLineBuchung", new { offLineBuchungs = unbekannt }));
         }
 
         [Fact]

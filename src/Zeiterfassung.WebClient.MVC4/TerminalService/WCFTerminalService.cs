@@ -89,6 +89,8 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
 
         public List<DataIsOff> GetDataForOff()
         {
+            if (SessionLoginInfo == null || SessionBusinessFacade == null || SessionLoginInfo.LoggedUser.ID != 0L)
+                return null;
             List<DataIsOff> result = new List<DataIsOff>();
             SingletonBusinessFacade facade = SingletonBusinessFacade.Instance;
             facade.ConnectionString = Contect.ConnectionString;
@@ -148,7 +150,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             return SessionLoginInfo;
         }
 
-        LoginInfo IWCFTerminalService.LoginAdmin()
+        LoginInfo IWCFTerminalService.LoginAdmin(string password)
         {
             AppLogManager.Info("LoginAdmin...", LogAppModul.General);
             AppLogManager.Info("LoginAdmin CheckConnection Ok", LogAppModul.General);
@@ -157,11 +159,16 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             LoginInfo loginInfo = null;
             try
             {
-                loginInfo = facade.LoginAdmin(facade.GetUM4Password(0L));
+                loginInfo = facade.LoginAdmin(password);
             }
             catch (UnknownUserException ex)
             {
                 AppLogManager.Error(ex, LogAppModul.General);
+            }
+            catch (WrongPasswordException ex)
+            {
+                AppLogManager.Error(ex, LogAppModul.General);
+                throw new WebFaultException<ErrorData>(new ErrorData(ErrorCodes.WrongPassword, ex.Message, ex.Message), HttpStatusCode.Unauthorized);
             }
             InitSession(facade, loginInfo);
             return SessionLoginInfo;
@@ -213,7 +220,8 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
                 WindowsIdentity identity = ActiveDirectoryUtil.PerformAdLogin(namepassword.Name, namepassword.Password);
                 if (identity == null)
                     throw new WebFaultException<ErrorData>(error, HttpStatusCode.Unauthorized);
-                loginInfo = facade.LoginWithNTSID(identity.User.Value.ToString(), true);
+                using (identity)
+                    loginInfo = facade.LoginWithNTSID(identity.User.Value.ToString(), true);
                 InitSession(facade, loginInfo);
                 message = "Terminal login: '" + namepassword.Name + "' is logged with NTSID";
                 AppLogManager.Info(message, LogAppModul.Terminal);
@@ -222,6 +230,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             {
                 message = "Terminal login: NTSID error.";
                 AppLogManager.Error(ex, message, LogAppModul.Terminal);
+                throw new WebFaultException<ErrorData>(error, HttpStatusCode.Unauthorized);
             }
             return SessionBusinessFacade.GetCurrentStatus(SessionLoginInfo);
         }
@@ -352,6 +361,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
 
             int index = 0;
             bool isLast = false;
+            bool alleGespeichert = true;
             foreach (DataOffBuchung buchung in offLineBuchungs)
             {
                 index++;
@@ -402,6 +412,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
                 {
                     string format = "fehler bei SetManualTimeStamp. UserId:{0}, BuchnungTyp:{1}, TimeStamp:{2}. Windows messge: ";
                     AppLogManager.Error(ex, string.Format(format, buchung.UserId, buchung.buchungTyp.ToString(), buchung.TimeStamp.DateTime.ToString("G")), LogAppModul.General);
+                    alleGespeichert = false;
                     continue;
                 }
 
@@ -448,7 +459,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
                     AppLogManager.Error(ex, string.Format(format, buchung.UserId, buchung.buchungTyp.ToString(), buchung.TimeStamp.DateTime.ToString("G")), LogAppModul.General);
                 }
             }
-            return true;
+            return alleGespeichert;
         }
 
         void IWCFTerminalService.StartWorkDay()
