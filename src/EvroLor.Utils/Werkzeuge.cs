@@ -17,7 +17,7 @@ namespace EvroLor.Utils.Data.DAL
     /// <summary>
     /// Verbindungsdaten der UM4-Datenbank für den Terminaldienst
     /// </summary>
-    public static class Contect
+    public static class Context
     {
         public static string ConnectionString { get; set; }
     }

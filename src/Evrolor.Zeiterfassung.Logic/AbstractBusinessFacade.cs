@@ -37,7 +37,7 @@ namespace Evrolor.Zeiterfassung.Logic
         }
 
         /// <summary>Die maximale Arbeitszeit seit dem Kommen; danach gilt der Mitarbeiter als gegangen</summary>
-        public TimeSpan GetMaxArtbeitZeit(bool isFullDay)
+        public TimeSpan GetMaxArbeitZeit(bool isFullDay)
         {
             return TimeSpan.FromMinutes(int.Parse(GetUM4GlobalParameter(isFullDay ? "ZE_MAX_ARBEITSZEIT" : "ZE_MAX_ARBEITSZEIT_HALBTAG")));
         }
@@ -66,7 +66,7 @@ namespace Evrolor.Zeiterfassung.Logic
             return Anmelden(BenutzerZeile("id = @p0 AND ist_admin", 0L), password, true);
         }
 
-        public LoginInfo LoginWitISOCard(long isoCardId, bool masterApplication)
+        public LoginInfo LoginWithISOCard(long isoCardId, bool masterApplication)
         {
             Dictionary<string, object> zeile = BenutzerZeile("iso_card_id = @p0", isoCardId);
             if (zeile == null)
@@ -169,7 +169,7 @@ namespace Evrolor.Zeiterfassung.Logic
             UserStatus status = GetCurrentStatus(loginInfo);
             if (status.AtWork)
             {
-                DateTimeOffset autoGehen = status.LastCheck.TimeStamp + GetMaxArtbeitZeit(true);
+                DateTimeOffset autoGehen = status.LastCheck.TimeStamp + GetMaxArbeitZeit(true);
                 if (autoGehen > DateTimeUtil.GetCurrentTime())
                     throw new TimeTrackingStateException("Der Arbeitstag läuft bereits.");
                 Gehen(loginInfo, status, autoGehen);

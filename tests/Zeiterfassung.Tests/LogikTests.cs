@@ -41,14 +41,14 @@ namespace Zeiterfassung.Tests
         {
             Assert.Equal("Erika Berger", erika.LoggedUser.FullName);
             Assert.Equal(1, facade.LoginDirect(new DirectLoginCredentials { ID = 1, Password = "geheim" }, true).LoggedUser.ID);
-            Assert.Equal(1, facade.LoginWitISOCard(4711, true).LoggedUser.ID);
+            Assert.Equal(1, facade.LoginWithISOCard(4711, true).LoggedUser.ID);
             Assert.Equal(1, facade.LoginWithNTSID("S-1-5-21-1000-1001", false).LoggedUser.ID);
             Assert.Equal(0, facade.LoginAdmin(facade.GetUM4Password(0)).LoggedUser.ID);
 
             Assert.Throws<UnknownUserException>(() => facade.LoginManual(new ManualLoginCredentials { Name = "niemand", Password = "x" }, false));
             Assert.Throws<WrongPasswordException>(() => facade.LoginManual(new ManualLoginCredentials { Name = "eberger", Password = "geheim" }, false));
             Assert.Throws<WrongPasswordException>(() => facade.LoginAdmin("falsch"));
-            Assert.Throws<WrongISOCardException>(() => facade.LoginWitISOCard(1234, true));
+            Assert.Throws<WrongISOCardException>(() => facade.LoginWithISOCard(1234, true));
             Assert.Throws<UnknownUserException>(() => facade.LoginWithNTSID("S-1-0", false));
         }
 
@@ -100,11 +100,11 @@ namespace Zeiterfassung.Tests
         {
             DateTimeOffset altesKommen = VorMinuten(12 * 60);
             Nachtragen(erika, altesKommen, 0, true);
-            Assert.True(DateTimeOffset.Now - facade.GetCurrentStatus(erika).LastCheck.TimeStamp > facade.GetMaxArtbeitZeit(true));
+            Assert.True(DateTimeOffset.Now - facade.GetCurrentStatus(erika).LastCheck.TimeStamp > facade.GetMaxArbeitZeit(true));
 
             facade.StartWorkDay(erika);
             Assert.Equal("0+ 0- 0+", TestDb.Folge(2));
-            Assert.Equal((altesKommen + facade.GetMaxArtbeitZeit(true)).UtcDateTime, (DateTime)TestDb.Stempel(2)[1]["zeit"]);
+            Assert.Equal((altesKommen + facade.GetMaxArbeitZeit(true)).UtcDateTime, (DateTime)TestDb.Stempel(2)[1]["zeit"]);
             Assert.True(facade.GetCurrentStatus(erika).AtWork);
         }
 

@@ -119,7 +119,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     {
                         UserStatus = SBF.GetCurrentStatus(LI);
 
-                        TimeSpan maxArbeitsZeit = SBF.GetMaxArtbeitZeit(true);
+                        TimeSpan maxArbeitsZeit = SBF.GetMaxArbeitZeit(true);
 
                         // prüfe, ob der letzte aufgezeichnete Status einen Differenzzeitraum gross genug zur aktuellen Systemzeit hat
                         bool isTimeCorrectionOver = ((DateTimeOffset.Now - UserStatus.LastCheck.TimeStamp) > maxArbeitsZeit);
@@ -849,7 +849,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                         AppLogManager.Error(exStatus);
                         throw;
                     }
-                    TimeSpan maxArbeitsZeit = (Session[SKEY_FACADE] as SingletonBusinessFacade).GetMaxArtbeitZeit(true);
+                    TimeSpan maxArbeitsZeit = (Session[SKEY_FACADE] as SingletonBusinessFacade).GetMaxArbeitZeit(true);
                     StatusInfosTimes sit = new StatusInfosTimes(li, status, maxArbeitsZeit);
                     StatusInfosMain sim = new StatusInfosMain(status, li);
 

@@ -41,7 +41,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                         AppLogManager.Error(ex);
                         throw;
                     }
-                    TimeSpan maxArbeitszeit = ((SingletonBusinessFacade)Session[SKEY_FACADE]).GetMaxArtbeitZeit(true);
+                    TimeSpan maxArbeitszeit = ((SingletonBusinessFacade)Session[SKEY_FACADE]).GetMaxArbeitZeit(true);
                     var stInfTime = new StatusInfosTimes(loginInfo, CurrentUserStatus, maxArbeitszeit);
                     var viewModel = new StatusInfosMain(CurrentUserStatus, loginInfo);
                     if (stInfTime.atWork)

@@ -55,7 +55,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
 
         public WCFTerminalService()
         {
-            Contect.ConnectionString = ConfigurationManager.ConnectionStrings["UM4_DataConnectionString"].ConnectionString;
+            Context.ConnectionString = ConfigurationManager.ConnectionStrings["UM4_DataConnectionString"].ConnectionString;
         }
 
         string IWCFTerminalService.HelloWorld()
@@ -93,7 +93,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
                 return null;
             List<DataIsOff> result = new List<DataIsOff>();
             SingletonBusinessFacade facade = SingletonBusinessFacade.Instance;
-            facade.ConnectionString = Contect.ConnectionString;
+            facade.ConnectionString = Context.ConnectionString;
             bool adminLoggedIn = false;
             try
             {
@@ -155,7 +155,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             AppLogManager.Info("LoginAdmin...", LogAppModul.General);
             AppLogManager.Info("LoginAdmin CheckConnection Ok", LogAppModul.General);
             SingletonBusinessFacade facade = SingletonBusinessFacade.Instance;
-            facade.ConnectionString = Contect.ConnectionString;
+            facade.ConnectionString = Context.ConnectionString;
             LoginInfo loginInfo = null;
             try
             {
@@ -181,7 +181,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             message = "Terminal login, CheckConnection Ok";
             AppLogManager.Info(message, LogAppModul.Terminal);
             SingletonBusinessFacade facade = SingletonBusinessFacade.Instance;
-            facade.ConnectionString = Contect.ConnectionString;
+            facade.ConnectionString = Context.ConnectionString;
             LoginInfo loginInfo = null;
             ErrorData error = new ErrorData(ErrorCodes.None, "", "");
             try
@@ -291,7 +291,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             LoginInfo loginInfo = null;
             try
             {
-                loginInfo = facade.LoginWitISOCard(isoCardId, true);
+                loginInfo = facade.LoginWithISOCard(isoCardId, true);
             }
             catch (UnknownUserException ex)
             {
@@ -613,7 +613,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             AppLogManager.Info("GetAutoCheckOutThreshold", LogAppModul.General);
             if (SessionLoginInfo == null || SessionBusinessFacade == null)
                 return null;
-            return SessionBusinessFacade.GetMaxArtbeitZeit(isFullDay);
+            return SessionBusinessFacade.GetMaxArbeitZeit(isFullDay);
         }
 
         public UserAccountStats GetCurrentUserAccountStats()
