@@ -57,7 +57,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
              * der Erfolg von Login abhängig (siehe LoginInfo...IsMasterApplication) */
             try
             {
-                res = ((AbstractBusinessFacade)SingletonBusinessFacade.Instance).GetUM4GlobalParameter("IS_ENTRY_ALWAYS_REQUEST");
+                res = SingletonBusinessFacade.Instance.GetUM4GlobalParameter("IS_ENTRY_ALWAYS_REQUEST");
             }
             catch
             {

@@ -85,8 +85,8 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
         public ActionResult Main()
         {
             // temporär zur Messung der Main()
-            EvroLor.Utils.Data.Tools.StopUhr sopA = new EvroLor.Utils.Data.Tools.StopUhr();
-            sopA.StartWatch();
+            EvroLor.Utils.Data.Tools.StopUhr stopUhr = new EvroLor.Utils.Data.Tools.StopUhr();
+            stopUhr.StartWatch();
 
             StatusInfosMain sim = new StatusInfosMain();
 
@@ -723,12 +723,11 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
             {
                 LoginInfo li = (Session[SKEY_LOGIN_INFO] as LoginInfo);
                 List<Kunde> kunden = new List<Kunde>();
-                List<Kunde> kundenAllems = SingletonBusinessFacade.Instance.ErmittleKunden(true);
+                List<Kunde> alleKunden = SingletonBusinessFacade.Instance.ErmittleKunden(true);
                 List<ulong> mitarbZugeordKundenIDs = SingletonBusinessFacade.Instance.ErmittleMitarbeiterZugeordneteKundenID((ulong)li.LoggedUser.ID);
-                bool istKundenLeer = kundenAllems.Any(knd => knd.ID != 0 && knd.Aktiv == true);
                 string disableSkipSelection = SingletonBusinessFacade.Instance.GetUM4GlobalParameter("ZE_DISABLE_SKIP_SELECTION");
 
-                foreach (var kunde in kundenAllems)
+                foreach (var kunde in alleKunden)
                 {
                     // Kunden hinzufügen, wenn der Mitarbeiter mit ihm 'verbunden' ist
                     if ((mitarbZugeordKundenIDs.Any(k => kunde.ID == (Int64)k)))

@@ -51,10 +51,10 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
             try
             {
 
-                Dictionary<DateTime, TimeSpan> final = new Dictionary<DateTime, TimeSpan>();
+                Dictionary<DateTime, TimeSpan> dailyTimes = new Dictionary<DateTime, TimeSpan>();
                 bool hasErrors = false;
 
-                AccountStats = SingletonBusinessFacade.Instance.GetCurrentUserAccountStats(loginInfo.LoggedUser, ref final, ref hasErrors);
+                AccountStats = SingletonBusinessFacade.Instance.GetCurrentUserAccountStats(loginInfo.LoggedUser, ref dailyTimes, ref hasErrors);
 
                 // Pausenklasse abhängig vom Stempelstatus zuweisen
                 if (us.InType?.IsPause == true)

@@ -64,17 +64,17 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
                     if (nutzer.Contains("\\"))
                     {
-                        string[] NutzerNname = nutzer.Split('\\');
-                        Domainauth = NutzerNname[0];
-                        Nutzerauth = NutzerNname[1];
+                        string[] NutzerTeile = nutzer.Split('\\');
+                        Domainauth = NutzerTeile[0];
+                        Nutzerauth = NutzerTeile[1];
                     }
                     else
                     {
                         if (nutzer.Contains("@"))
                         {
-                            string[] NutzerNname = nutzer.Split('@');
-                            Nutzerauth = NutzerNname[0];
-                            Domainauth = NutzerNname[1];
+                            string[] NutzerTeile = nutzer.Split('@');
+                            Nutzerauth = NutzerTeile[0];
+                            Domainauth = NutzerTeile[1];
                         }
                         else
                         {
@@ -86,7 +86,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     // Login erfolgreich? (siehe: http://msdn.microsoft.com/en-us/library/windows/desktop/aa378184.aspx)
                     //   LOGON32_LOGON_NETWORK= 2;LOGON32_PROVIDER_DEFAULT = 0
                     bool isLogin = checkLoginInput.LogonUser(Nutzerauth, Domainauth, Passwortauth, 2, 0, out tokenUser); // Domain
-                    int nNetnStatus = Marshal.GetLastWin32Error();
+                    int win32Fehler = Marshal.GetLastWin32Error();
 
                     if (!isLogin)
                     {

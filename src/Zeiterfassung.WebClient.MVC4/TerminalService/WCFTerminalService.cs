@@ -622,8 +622,8 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             if (SessionLoginInfo == null || SessionBusinessFacade == null)
                 return null;
             Dictionary<DateTime, TimeSpan> dailyTimes = new Dictionary<DateTime, TimeSpan>();
-            bool flag = false;
-            return SessionBusinessFacade.GetCurrentUserAccountStats(SessionLoginInfo.LoggedUser, ref dailyTimes, ref flag);
+            bool hasErrors = false;
+            return SessionBusinessFacade.GetCurrentUserAccountStats(SessionLoginInfo.LoggedUser, ref dailyTimes, ref hasErrors);
         }
 
         #endregion
