@@ -111,7 +111,8 @@ namespace Zeiterfassung.Tests
         [Fact]
         public void Zeitkonto_ZaehltArbeitszeitOhnePausenUndErkenntOffeneStempel()
         {
-            DateTimeOffset kommen = VorMinuten(40);
+            // ein Tag in einem Kalendertag, zu jeder Uhrzeit des Testlaufs
+            DateTimeOffset kommen = new DateTimeOffset(DateTime.Today, DateTimeOffset.Now.Offset).AddHours(1);
             Nachtragen(erika, kommen, 0, true);
             Nachtragen(erika, kommen.AddMinutes(10), 1, true);
             Nachtragen(erika, kommen.AddMinutes(15), 1, false);
