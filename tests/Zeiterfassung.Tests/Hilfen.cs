@@ -21,7 +21,12 @@ namespace Zeiterfassung.Tests
 
         public static void Leeren(long benutzerID)
         {
-            db.Ausfuehren("DELETE FROM stempel WHERE benutzer_id = @p0", benutzerID);
+            Ausfuehren("DELETE FROM stempel WHERE benutzer_id = @p0", benutzerID);
+        }
+
+        public static void Ausfuehren(string sql, params object[] werte)
+        {
+            db.Ausfuehren(sql, werte);
         }
 
         /// <summary>Die Stempel als "Art+" / "Art-" in zeitlicher Folge, z.B. "0+ 1+ 1- 0-"</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -55,6 +56,18 @@ namespace Zeiterfassung.Tests
             Assert.Equal(2, (int)terminal.Rufe("LoginWeb", new { namepassword = new { Name = "eberger", Password = "falsch" } })["Code"]);
             Assert.Equal(HttpStatusCode.Unauthorized, terminal.Status);
             Assert.Equal(0, (int)terminal.Rufe("LoginAdmin", new { password = "um4admin" })["LoggedUser"]["ID"]);
+
+            // ohne Administrator lehnt LoginAdmin ab
+            TestDb.Ausfuehren("UPDATE benutzer SET ist_admin = false WHERE id = 0");
+            try
+            {
+                Assert.Equal(1, (int)terminal.Rufe("LoginAdmin", new { password = "um4admin" })["Code"]);
+                Assert.Equal(HttpStatusCode.Unauthorized, terminal.Status);
+            }
+            finally
+            {
+                TestDb.Ausfuehren("UPDATE benutzer SET ist_admin = true WHERE id = 0");
+            }
         }
 
         [Fact]
@@ -113,6 +126,12 @@ namespace Zeiterfassung.Tests
 
             var unbekannt = new[] { new { UserId = 99, TimeStamp = gestern, Comment = "offline", buchungTyp = 0 } };
             Assert.False((bool)terminal.Rufe("RunOffLineBuchung", new { offLineBuchungs = unbekannt }));
+
+            // ein Kommen nach der Nettozeit wird mit der Nettozeit protokolliert
+            string protokoll = Path.Combine(Path.GetDirectoryName(new Uri(typeof(TerminalTests).Assembly.CodeBase).LocalPath), "../../../../../src/Zeiterfassung.WebClient.MVC4/App_Data/Zeiterfassung.log");
+            var spaet = new[] { new { UserId = 1, TimeStamp = gestern.AddHours(21), Comment = "offline", buchungTyp = 0 } };
+            terminal.Rufe("RunOffLineBuchung", new { offLineBuchungs = spaet });
+            Assert.EndsWith("INFO General: Buchungen zählen nur in der Nettozeit von 07:00 bis 19:00 Uhr.", File.ReadAllLines(protokoll).Last());
         }
 
         [Fact]

@@ -164,6 +164,7 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
             catch (UnknownUserException ex)
             {
                 AppLogManager.Error(ex, LogAppModul.General);
+                throw new WebFaultException<ErrorData>(new ErrorData(ErrorCodes.UnknownUser, ex.Message, ex.Message), HttpStatusCode.Unauthorized);
             }
             catch (WrongPasswordException ex)
             {
@@ -428,9 +429,10 @@ namespace Zeiterfassung.WebClient.MVC4.TerminalService
                             else
                             {
                                 KeyValuePair<DateTimeOffset?, DateTimeOffset?> nettoZeit = NettoZeitKorrektur.GetNettoZeit_VonBis(loginInfo.LoggedUser, buchung.TimeStamp);
+                                string msg = "Abgelehnt! NettoZeit (bis) ist definiert.";
                                 if (nettoZeit.Key.HasValue && nettoZeit.Value.HasValue)
-                                    DataLocalizer.Instance.LocalizeNettoZeitMessage(nettoZeit.Key.Value, nettoZeit.Value.Value);
-                                AppLogManager.Info("msg", LogAppModul.General);
+                                    msg = DataLocalizer.Instance.LocalizeNettoZeitMessage(nettoZeit.Key.Value, nettoZeit.Value.Value);
+                                AppLogManager.Info(msg, LogAppModul.General);
                             }
                             break;
                         case BuchungTyp.Gehen:
