@@ -49,7 +49,7 @@ namespace Zeiterfassung.Tests
             BaseAddress = new Uri("http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8080"))
         };
 
-        /// <summary>Der Pfad der zuletzt angezeigten Seite (nach Weiterleitungen)</summary>
+        /// <summary>Pfad und Abfrage der zuletzt angezeigten Seite (nach Weiterleitungen)</summary>
         public string Pfad { get; private set; }
         public HttpStatusCode Status { get; private set; }
 
@@ -80,7 +80,7 @@ namespace Zeiterfassung.Tests
 
         private string Lies(HttpResponseMessage antwort)
         {
-            Pfad = antwort.RequestMessage.RequestUri.AbsolutePath;
+            Pfad = antwort.RequestMessage.RequestUri.PathAndQuery;
             Status = antwort.StatusCode;
             return antwort.Content.ReadAsStringAsync().Result;
         }

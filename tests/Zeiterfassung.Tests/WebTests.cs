@@ -67,7 +67,7 @@ namespace Zeiterfassung.Tests
         public void Kommen_FuehrtZurHauptseite()
         {
             string seite = AnmeldenUndKommen();
-            Assert.Equal("/Start/Main", browser.Pfad);
+            Assert.Equal("/Start/Main?setPause=False", browser.Pfad);
             Assert.Contains("href=\"/Start/SetGehen\"", seite);
             Assert.Equal("0+", TestDb.Folge(1));
             browser.Get("/Times/Index");
@@ -142,7 +142,7 @@ namespace Zeiterfassung.Tests
         {
             AnmeldenUndKommen();
             string seite = browser.Get("/Start/SetGehen");
-            Assert.Equal("/", browser.Pfad);
+            Assert.Equal("/?setPause=False", browser.Pfad);
             Assert.Contains("Abwesend", seite);
             Assert.Equal("0+ 0-", TestDb.Folge(1));
         }
@@ -152,11 +152,13 @@ namespace Zeiterfassung.Tests
         {
             browser.Anmelden("mmuster", "geheim");
             Assert.Contains("Netzleitstelle;", browser.Get("/Test/TestProjects"));
+            Assert.Contains("<span id=\"error\">No Eerrors</span>", browser.Get("/Test/TestProjects"));
             string seite = browser.Post("/Test/StartProject", "Projektname", "Zählerportal", "Typename", "Schulung");
             Assert.Contains("Projekt wurde gefunden.", seite);
             Assert.Contains("ID: 102", seite);
             Assert.Contains("BackColor: 16764108", seite);
             Assert.Contains("Keine T&#228;tigkeit gefunden", browser.Post("/Test/StartProject", "Projektname", "Zählerportal", "Typename", "Unbekannt"));
+            Assert.Contains("Kein Projekt gefunden!", browser.Post("/Test/StartProject", "Projektname", "", "Typename", ""));
         }
     }
 }

@@ -21,13 +21,13 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
         public ActionResult RedirectToRoot()
         {
-            return RedirectToAction("Login", "Account", "");
+            return RedirectToAction("Login", "Account");
         }
 
         public ActionResult RedirectToLogout()
         {
             
-            return RedirectToAction("LogOff", "Account", "");
+            return RedirectToAction("LogOff", "Account");
         }
 
         public LoginInfo getLogInf()

@@ -128,7 +128,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                         if (!UserStatus.AtWork | isTimeCorrectionOver)
                         {
                             // bei {'UserStatus' = nicht am Tag arbeitend} bzw  {'UserStatus' = am Tag arbeitend aber Diff-Zeit abgelaufen} wird eine manuelle Tagesbuchung angeboten
-                            return RedirectToAction("Index", "Times", "");
+                            return RedirectToAction("Index", "Times");
                         }
 
 
@@ -290,19 +290,18 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     }
 
                     ViewBag.ButtonContainerDisplay = "display: block";
-                    ViewBag.ErrorDisplay = "display: none;";
-                    ViewBag.Fehlermeldung = "";
+                    ViewBag.ErrorDisplay = string.IsNullOrEmpty(ViewBag.Fehlermeldung) ? "display: none;" : "display: block";
                     return View();
                 }
                 else
                 {
-                    return RedirectToAction("Login", "Account", "");
+                    return RedirectToAction("Login", "Account");
                 }
             }
             catch (Exception exMain)
             {
                 Session.Add(SKEY_ERROR_MSG, exMain.Message);
-                return RedirectToAction("Login", "Account", "");
+                return RedirectToAction("Login", "Account");
             }
         }
 
@@ -320,7 +319,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     LoginInfo li = (Session[SKEY_LOGIN_INFO] as LoginInfo);
                     if (SBF.GetCurrentStatus(li).InType?.IsPause ?? false)
                     {
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
                     SBF.StartPause(li);                   
                 }
@@ -394,7 +393,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
                     if (SBF.GetCurrentStatus(li).InType?.IsPause != true)
                     {
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
 
                     SBF.EndPause(li);
@@ -405,7 +404,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     Session.Add(SKEY_ERROR_MSG, ex.Message);
                     return RedirectToRoot();
                 }
-                return RedirectToAction("Main", "Start", "");
+                return RedirectToAction("Main", "Start");
             }
             else
             {
@@ -456,7 +455,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     UserStatus status = SBF.GetCurrentStatus(li);
                     if (status.InType?.IsPause != true)
                     {
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
 
                     if (!String.IsNullOrWhiteSpace(komment))
@@ -635,7 +634,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     UserStatus status = SBF.GetCurrentStatus(li);
                     if (status.IsProjectActive)
                     {
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
                     else if (status.InType != null)
                     {
@@ -648,11 +647,11 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                         SBF.EndProjectTimeStamp(li);
                         AppLogManager.Info("Buchung 'Type Stop' von " + li.LoggedUser.FullName + "; Successful");
 
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
                     else
                     {
-                        return RedirectToAction("Main", "Start", "");
+                        return RedirectToAction("Main", "Start");
                     }
                 }
                 catch (Exception ex)
@@ -703,7 +702,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     return RedirectToRoot();
                 }
 
-                return RedirectToAction("Main", "Start", "");
+                return RedirectToAction("Main", "Start");
             }
             else
             {
@@ -754,8 +753,9 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
                 return html;
             }
-            catch
+            catch (Exception ex)
             {
+                AppLogManager.Error(ex);
                 Session.Add("isConnectionCheck", true);
                 //ViewBag is only for HTML-View --> here unnecessary
                 ViewBag.Fehlermeldung = "Die Verbindung zur Datenbank ist unterbrochen!";
@@ -812,8 +812,9 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
                 return html;
             }
-            catch
+            catch (Exception ex)
             {
+                AppLogManager.Error(ex);
                 Session.Add("isConnectionCheck", true);
                 //ViewBag is only for HTML-View --> here unnecessary
                 ViewBag.Fehlermeldung = "Die Verbindung zur Datenbank ist unterbrochen!";
@@ -880,8 +881,9 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
 
                 return html;
             }
-            catch
+            catch (Exception ex)
             {
+                AppLogManager.Error(ex);
                 Session.Add("isConnectionCheck", true);
                 //ViewBag is only for HTML-View --> here unnecessary
                 ViewBag.Fehlermeldung = "Die Verbindung zur Datenbank ist unterbrochen!";

@@ -95,7 +95,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                         typeBeendenDisplay = "display: block;";
 
                         // Statusinformation der Seite
-                        isPause = "Projekt: " + us.RunningProject.Name + " / Tätigkeit: " + us.InType.Name;
+                        isPause = "Projekt: " + us.RunningProject.Name + " / Tätigkeit: " + us.InType?.Name;
 
                         typeOnlyBeendenDisplay = "display: none;";
 

@@ -75,7 +75,8 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                     TimeTableProject p = us.RunningProject;
                     ViewBag.ProjectStatus = p.Name;
                     TimeTableType t = us.InType;
-                    ViewBag.TypeStatus = t.Name;
+                    if (t != null)
+                        ViewBag.TypeStatus = t.Name;
                 }
             }
             catch (Exception e)
@@ -100,7 +101,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                 TimeTableProject ttp = null;
                 foreach (TimeTableProject ttpp in SingletonBusinessFacade.Instance.GetTimeProjects().ToList())
                 {
-                    if (psm.Projektname.Equals(ttpp.Name))
+                    if (string.Equals(psm.Projektname, ttpp.Name))
                     {
                         ttp = ttpp;
                     }
@@ -114,7 +115,7 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                 TimeTableType ttt = null;
                 foreach (TimeTableType tttt in SingletonBusinessFacade.Instance.GetTimeTypes().ToList())
                 {
-                    if (psm.Typename.Equals(tttt.Name)) {
+                    if (string.Equals(psm.Typename, tttt.Name)) {
                         ttt = tttt;
                     }
                 }

@@ -71,14 +71,14 @@ namespace Zeiterfassung.WebClient.MVC4.Controllers
                 
                 else
                 {
-                    return RedirectToAction("Login", "Account", "");
+                    return RedirectToAction("Login", "Account");
                 }
             }
             catch (Exception ex)
             {
                 AppLogManager.Error(ex);
                 Session.Add(SKEY_ERROR_MSG, ex.Message);
-                return RedirectToAction("Index", "Home", "");
+                return RedirectToAction("Index", "Home");
             }
 
             return View();
