@@ -111,7 +111,7 @@ namespace Zeiterfassung.Tests
         [Fact]
         public void Zeitkonto_ZaehltArbeitszeitOhnePausenUndErkenntOffeneStempel()
         {
-            // ein Tag in einem Kalendertag, zu jeder Uhrzeit des Testlaufs
+            // der ganze Arbeitstag in einem Kalendertag, zu jeder Uhrzeit des Testlaufs
             DateTimeOffset kommen = new DateTimeOffset(DateTime.Today, DateTimeOffset.Now.Offset).AddHours(1);
             Nachtragen(erika, kommen, 0, true);
             Nachtragen(erika, kommen.AddMinutes(10), 1, true);

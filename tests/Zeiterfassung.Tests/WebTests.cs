@@ -151,8 +151,9 @@ namespace Zeiterfassung.Tests
         public void Testseiten_FindenProjekteUndTaetigkeitenNachNamen()
         {
             browser.Anmelden("mmuster", "geheim");
-            Assert.Contains("Netzleitstelle;", browser.Get("/Test/TestProjects"));
-            Assert.Contains("<span id=\"error\">No Eerrors</span>", browser.Get("/Test/TestProjects"));
+            string liste = browser.Get("/Test/TestProjects");
+            Assert.Contains("Netzleitstelle;", liste);
+            Assert.Contains("<span id=\"error\">No Eerrors</span>", liste);
             string seite = browser.Post("/Test/StartProject", "Projektname", "Zählerportal", "Typename", "Schulung");
             Assert.Contains("Projekt wurde gefunden.", seite);
             Assert.Contains("ID: 102", seite);
